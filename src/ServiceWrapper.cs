@@ -18,7 +18,7 @@ namespace KactusDiscovery
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
                 new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/"));
-            
+            KnownTypesSerializerBehavior.Apply(factory.Endpoint);
             Channel = factory.CreateChannel();
         }
     }
