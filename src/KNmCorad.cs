@@ -49,7 +49,9 @@ namespace KNmCoradBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Each call replaces the channel reference. The previous channel is not closed here.
+            // Each call replaces the channel reference. The previous channel, often faulted, is
+            // aborted.
+            if (com != null) ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmCoradWCF>(valueA, valueB).Channel;
         }
 
@@ -75,11 +77,10 @@ namespace KNmCoradBD
                 object res_data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return res_data == null ? DBNull.Value : res_data;
             }
-            catch (TimeoutException)
+            catch (TimeoutException exTimeout)
             {
-                InicializaServer();
-                object res_data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return res_data == null ? DBNull.Value : res_data;
+                // The server may have applied the delta before the timeout, so it is not sent again.
+                throw new COMException(exTimeout.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -302,18 +303,17 @@ namespace KNmCoradBD
             }
             catch (System.ServiceModel.CommunicationException commEx)
             {
-                // Connection problems during login are returned as result 0 with the exception
-                // text, not thrown. InicializaServer treats only 1 as failure, so a reconnect
-                // whose login call fails this way does not throw.
+                // Connection problems during login are returned as result 1 with the exception
+                // text, not thrown, so InicializaServer reports a failed reconnect login.
                 p_data_out = 0;
                 p_txtError = commEx.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException exTimeout)
             {
                 p_data_out = 0;
                 p_txtError = exTimeout.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -506,7 +506,7 @@ namespace KNmCoradBD
             catch (System.ServiceModel.CommunicationException)
             {
                 // The input is cast again because the variables from the try block are out of
-                // scope here. Both retry paths send the same payload after logging in again.
+                // scope here. The retry sends the same payload after logging in again.
                 InicializaServer();
                 object[] dataIn = (object[])(pDataIN);
                 object[] dataOut;
@@ -514,14 +514,10 @@ namespace KNmCoradBD
                 pDataOUT = dataOut;
                 return res;
             }
-            catch (TimeoutException)
+            catch (TimeoutException exTimeout)
             {
-                InicializaServer();
-                object[] dataIn = (object[])(pDataIN);
-                object[] dataOut;
-                int res = com.EjecutarSQL(dataIn, out dataOut, out pStError);
-                pDataOUT = dataOut;
-                return res;
+                // The server may have run the statement before the timeout, so it is not run again.
+                throw new COMException(exTimeout.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -2,8 +2,10 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using AppServer;
 using KNmCoradBD;
 using Xunit;
@@ -208,17 +210,42 @@ namespace KNmCoradBD.Tests
             Assert.Contains("Proveedor desconocido: Nadie", Assert.Throws<COMException>(() => corad.AS_GetParams("Nadie", ref owner)).Message);
         }
 
+        /// <summary>
+        /// Gives the client a one-second timeout and holds the stand-in's output for two seconds,
+        /// so the next call reaches the server but its reply comes after the timeout.
+        /// </summary>
+        void Demorar(KNmCorad corad)
+        {
+            ((IContextChannel)typeof(KNmCorad).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(corad)).OperationTimeout = TimeSpan.FromSeconds(1);
+            ManualResetEvent tomado = new ManualResetEvent(false);
+            new Thread(() => { lock (Console.Out) { tomado.Set(); Thread.Sleep(2000); } }).Start();
+            tomado.WaitOne();
+        }
+
+        [Fact]
+        public void TiempoAgotado_NoRepiteLaEscritura()
+        {
+            KNmCorad actualizacion = Conectar(), sql = Conectar();
+            int errores;
+            Demorar(actualizacion);
+            Assert.Contains("El tiempo de inactividad ha sido superado",
+                Assert.Throws<COMException>(() => actualizacion.AS_ApplyUpdates("Demora", "r", 0, out errores, ref owner)).Message);
+            Demorar(sql);
+            Assert.Contains("El tiempo de inactividad ha sido superado",
+                Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "INSERT" }, out datos, out error)).Message);
+        }
+
         [Fact]
         public void Reconexion_ReintentaConNuevoCanalYLogin()
         {
-            KNmCorad lectura = Conectar(), sql = Conectar(), generico = Conectar();
+            KNmCorad lectura = Conectar(), generico = Conectar();
             int errores, registros;
             lectura.AS_ApplyUpdates("Reconexion", "r", 0, out errores, ref owner);
             host.Close();
             host = Programa.Abrir(puerto);
             object parametros = "";
             Assert.Equal(new object[] { "r" }, lectura.AS_GetRecords("Reconexion", -1, out registros, 0, "", ref parametros, ref owner));
-            Assert.Equal(0, sql.EjecutarSQL(new object[] { "SELECT 1" }, out datos, out error));
             Assert.Contains("El tiempo de inactividad ha sido superado",
                 Assert.Throws<COMException>(() => generico.Generic(new object[] { 1 }, out datos)).Message);
         }
