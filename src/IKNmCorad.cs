@@ -10,7 +10,7 @@ namespace KNmCoradBD
         /// <summary>
         /// Must be called before any other member, because it creates the server channel.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
         /// <summary>
         /// The input must be an object[]. Lost connections return 0 with the error text instead of
         /// throwing.

@@ -22,8 +22,8 @@ namespace KNmCoradBD
         /// <summary>
         /// Kept so InicializaServer can rebuild the channel with the same values after a failure.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_puerto;
 
         /// <summary>
         /// Text shown to COM callers when a call fails on timeout or lost connection without a
@@ -40,19 +40,19 @@ namespace KNmCoradBD
             // Reconnect by replaying the stored address values and the last login payload on a new
             // channel. If the server answers the login with 1, that is reported to the COM caller
             // as a failure carrying the server's error text.
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_servidor, g_puerto);
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_puerto = puerto;
             // Each call replaces the channel reference. The previous channel, often faulted, is
             // aborted.
             if (com != null) ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<IKNmCoradWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmCoradWCF>(servidor, puerto).Channel;
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
