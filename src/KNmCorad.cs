@@ -160,7 +160,7 @@ namespace KNmCoradBD
             }
             try
             {
-                return (object)(com.AS_DataRequest(ProviderName, lParam));
+                return com.AS_DataRequest(ProviderName, lParam);
             }
             catch (FaultException faultex)
             {
@@ -169,13 +169,13 @@ namespace KNmCoradBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                return (object)(com.AS_DataRequest(ProviderName, lParam));
+                return com.AS_DataRequest(ProviderName, lParam);
             }
             catch (TimeoutException exTimeout)
             {
                 // Timeouts here are not retried. The caller gets the inactivity message and is
                 // expected to log in again.
-                throw new System.Runtime.InteropServices.COMException(exTimeout.GetType().FullName + Message);
+                throw new COMException(exTimeout.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
