@@ -12,7 +12,7 @@ namespace KNmCoradBD
         /// </summary>
         void Set_Appserver(string servidor, string puerto);
         /// <summary>
-        /// The input must be an object[]. Lost connections return 0 with the error text instead of
+        /// The input must be an object[]. Lost connections return 1 with the error text instead of
         /// throwing.
         /// </summary>
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
